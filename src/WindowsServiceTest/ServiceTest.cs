@@ -1,0 +1,80 @@
+using OctaneSdkExamples;
+using Impinj.OctaneSdk;
+using log4net;
+using System;
+using System.ComponentModel;
+using System.Configuration;
+using System.ServiceProcess;
+using System.Timers;
+
+namespace WindowsServiceTest
+{
+    public class ServiceTest : ServiceBase
+    {
+        private ILog log4 = LogManager.GetLogger("log4net");
+        private Query query = new Query();
+        private System.ComponentModel.IContainer components = null;
+        public ServiceTest()
+        {
+            InitializeComponent();
+        }
+
+        protected override void OnStart(string[] args)
+        {
+            // The timer lives only in this local, so nothing else holds it and OnStop cannot
+            // disable it.
+            Timer t = new Timer();
+            // Interval comes from milliseconds in config; a missing or non-numeric value throws
+            // here and the service fails to start.
+            t.Interval = int.Parse(ConfigurationSettings.AppSettings["Interval"]);
+            log4.Info("延迟读时间" + t.Interval+"ms");   
+            // AutoReset repeats ticks, and a slow tick can overlap the next on another thread pool
+            // thread.
+            t.AutoReset = true;   
+            t.Elapsed += new ElapsedEventHandler(a_Elapsed);  
+            t.Enabled = true;    
+        }
+
+        protected override void OnStop()
+        {
+
+            query.Stop();
+            query.Disconnect();
+            // This goes through Instance, so if no tick ever sent a tag the socket is created and
+            // connected here first.
+            OctaneSdkExamples.ClientSocket.Instance.clientSocket.Close();
+        }
+
+        private void a_Elapsed(object sender, ElapsedEventArgs e)
+        {
+
+            try
+            {
+                query.QueryAndSend();
+               
+            }
+            catch (NotImplementedException ex)
+            {
+                log4.Fatal(ex.Message);
+                throw ex;
+                   
+            }
+
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        private void InitializeComponent()
+        {
+            components = new System.ComponentModel.Container();
+            this.ServiceName = "Service1";
+        }
+    }
+}
