@@ -17,6 +17,7 @@ namespace WindowsServiceTest
             { 
                 new ServiceTest() 
             };
+            XmlConfigurator.Configure();
             ServiceBase.Run(ServicesToRun);
         }
     }
