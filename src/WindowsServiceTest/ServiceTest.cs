@@ -14,6 +14,7 @@ namespace WindowsServiceTest
         private ILog log4 = LogManager.GetLogger("log4net");
         private Query query = new Query();
         private System.ComponentModel.IContainer components = null;
+        private Timer t;
         public ServiceTest()
         {
             InitializeComponent();
@@ -21,15 +22,13 @@ namespace WindowsServiceTest
 
         protected override void OnStart(string[] args)
         {
-            // The timer lives only in this local, so nothing else holds it and OnStop cannot
-            // disable it.
-            Timer t = new Timer();
+            // OnStop disposes the timer, so no tick comes after it.
+            t = new Timer();
             // Interval comes from milliseconds in config; a missing or non-numeric value throws
             // here and the service fails to start.
             t.Interval = int.Parse(ConfigurationSettings.AppSettings["Interval"]);
             log4.Info("延迟读时间" + t.Interval+"ms");   
-            // AutoReset repeats ticks, and a slow tick can overlap the next on another thread pool
-            // thread.
+            // AutoReset repeats ticks; a tick that comes while the last one still runs is skipped.
             t.AutoReset = true;   
             t.Elapsed += new ElapsedEventHandler(a_Elapsed);  
             t.Enabled = true;    
@@ -37,7 +36,7 @@ namespace WindowsServiceTest
 
         protected override void OnStop()
         {
-
+            t.Dispose();
             query.Stop();
             query.Disconnect();
             // This goes through Instance, so if no tick ever sent a tag the socket is created and
@@ -47,7 +46,8 @@ namespace WindowsServiceTest
 
         private void a_Elapsed(object sender, ElapsedEventArgs e)
         {
-
+            if (!System.Threading.Monitor.TryEnter(query))
+                return;
             try
             {
                 query.QueryAndSend();
@@ -58,6 +58,10 @@ namespace WindowsServiceTest
                 log4.Fatal(ex.Message);
                 throw ex;
                    
+            }
+            finally
+            {
+                System.Threading.Monitor.Exit(query);
             }
 
         }

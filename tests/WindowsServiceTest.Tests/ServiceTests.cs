@@ -14,7 +14,7 @@ using Xunit.Sdk;
 
 namespace WindowsServiceTest.Tests
 {
-    /// <summary>Runs the tests by name: the timer that OnStart makes keeps ticking after OnStop.</summary>
+    /// <summary>Runs the tests by name: OnStop closes the one socket that every test sends through.</summary>
     public class ByName : ITestCaseOrderer
     {
         public IEnumerable<T> OrderTestCases<T>(IEnumerable<T> testCases) where T : ITestCase
