@@ -81,18 +81,17 @@ namespace OctaneSdkExamples
             List<Tag> TagList = new List<Tag>();
             foreach (Tag tag in report)
             {
-                bool isContain = TagList.Contains(tag);
-                if (!isContain)
+                if (!TagList.Contains(tag))
                 {
                     // The local time when the report is handled, not the time the reader saw the
                     // tag.
                     string time = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
-                    string myString = string.Join(":", tag.Epc, time, tag.AntennaPortNumber);
+                    string text = string.Join(":", tag.Epc, time, tag.AntennaPortNumber);
 
                     // Encoding.Default is the machine's ANSI code page, so the receiver must
                     // decode with the same one.
-                    byte[] mssage = Encoding.Default.GetBytes(myString);
-                    ClientSocket.Instance.clientSocket.Send(mssage);  
+                    byte[] message = Encoding.Default.GetBytes(text);
+                    ClientSocket.Instance.clientSocket.Send(message);  
                     TagList.Add(tag);
                 }
               
