@@ -14,7 +14,7 @@ namespace WindowsServiceTest
         private ILog log4 = LogManager.GetLogger("log4net");
         private Query query = new Query();
         private System.ComponentModel.IContainer components = null;
-        private Timer t;
+        private Timer timer;
         public ServiceTest()
         {
             InitializeComponent();
@@ -23,20 +23,20 @@ namespace WindowsServiceTest
         protected override void OnStart(string[] args)
         {
             // OnStop disposes the timer, so no tick comes after it.
-            t = new Timer();
+            timer = new Timer();
             // Interval comes from milliseconds in config; a missing or non-numeric value throws
             // here and the service fails to start.
-            t.Interval = int.Parse(ConfigurationSettings.AppSettings["Interval"]);
-            log4.Info("延迟读时间" + t.Interval+"ms");   
+            timer.Interval = int.Parse(ConfigurationSettings.AppSettings["Interval"]);
+            log4.Info("延迟读时间" + timer.Interval+"ms");   
             // AutoReset repeats ticks; a tick that comes while the last one still runs is skipped.
-            t.AutoReset = true;   
-            t.Elapsed += new ElapsedEventHandler(a_Elapsed);  
-            t.Enabled = true;    
+            timer.AutoReset = true;   
+            timer.Elapsed += new ElapsedEventHandler(timer_Elapsed);  
+            timer.Enabled = true;    
         }
 
         protected override void OnStop()
         {
-            t.Dispose();
+            timer.Dispose();
             query.Stop();
             query.Disconnect();
             // This goes through Instance, so if no tick ever sent a tag the socket is created and
@@ -44,7 +44,7 @@ namespace WindowsServiceTest
             OctaneSdkExamples.ClientSocket.Instance.clientSocket.Close();
         }
 
-        private void a_Elapsed(object sender, ElapsedEventArgs e)
+        private void timer_Elapsed(object sender, ElapsedEventArgs e)
         {
             if (!System.Threading.Monitor.TryEnter(query))
                 return;
